@@ -176,6 +176,7 @@ namespace RejestrRachunków
         {
             InvoicesAddEdit f = new InvoicesAddEdit(false, this);
             f.ShowDialog();
+            f.Dispose();
         }
 
         private void mi_edit_Click(object sender, EventArgs e)
@@ -184,6 +185,7 @@ namespace RejestrRachunków
             {
                 InvoicesAddEdit f = new InvoicesAddEdit(true, this);
                 f.ShowDialog();
+                f.Dispose();
             }
         }
     }
