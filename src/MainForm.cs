@@ -106,7 +106,6 @@ namespace RejestrRachunków
             this.invoiceslist.Dock = System.Windows.Forms.DockStyle.Fill;
             this.invoiceslist.FullRowSelect = true;
             this.invoiceslist.HideSelection = false;
-            this.invoiceslist.MultiSelect = false;
             this.invoiceslist.Location = new System.Drawing.Point(0, 0);
             this.invoiceslist.Name = "invoiceslist";
             this.invoiceslist.Size = new System.Drawing.Size(240, 268);
@@ -121,7 +120,6 @@ namespace RejestrRachunków
             // ch_amount
             // 
             this.ch_amount.Text = "Kwota";
-            this.ch_amount.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.ch_amount.Width = 65;
             // 
             // ch_datePay
@@ -165,7 +163,6 @@ namespace RejestrRachunków
                 if ((long)sqlite_datareader["id"] == id)
                 {
                     lvi.Selected = true;
-                    lvi.Focused = true;
                     lvi.EnsureVisible();
                 }
             }
