@@ -509,8 +509,8 @@ namespace RejestrRachunków
                         mf.sqlite_cmd.Parameters.Add(pfname);
                         mf.sqlite_cmd.Parameters.Add(pftype);
                         mf.sqlite_cmd.Parameters.Add(pfile);
+                        mf.sqlite_cmd.ExecuteNonQuery();
                     }
-                    mf.sqlite_cmd.ExecuteNonQuery();
                 }
 
                 string query = string.Empty;

@@ -153,6 +153,10 @@ namespace RejestrRachunków.Tests
                 files.Items[0].Selected = true;
                 Press(f, "b_del");
                 Attach(f, "c.txt", new byte[] { 5 });
+                // the new file listed before the saved one is stored once
+                ListViewItem c = files.Items[1];
+                files.Items.Remove(c);
+                files.Items.Insert(0, c);
                 Menu(f, "OK");
             });
             Assert.Equal("b,c", Query("SELECT group_concat(fname) FROM (SELECT fname FROM files ORDER BY fname)"));
