@@ -147,6 +147,7 @@ namespace RejestrRachunków
             // 
             this.c_group.Anchor = (System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right));
+            this.c_group.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.c_group.Location = new System.Drawing.Point(80, 3);
             this.c_group.Name = "c_group";
             this.c_group.Size = new System.Drawing.Size(157, 22);

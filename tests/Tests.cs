@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -50,6 +51,14 @@ namespace RejestrRachunków.Tests
         private static void Press(Form f, string button)
         {
             ((Button)f.Controls[button]).PerformClick();
+        }
+
+        // types keys into a control as the keyboard does (WM_CHAR)
+        private static void Type(Control c, string keys)
+        {
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (char ch in keys)
+                wndProc.Invoke(c, new object[] { Message.Create(c.Handle, 0x0102, (IntPtr)ch, IntPtr.Zero) });
         }
 
         private object Query(string sql)
@@ -107,6 +116,8 @@ namespace RejestrRachunków.Tests
                 Assert.Equal("FV/1", f.Controls["t_invoiceno"].Text);
                 f.Controls["t_amount"].Text = "15.75";
                 f.Controls["t_desc"].Text = "opis";
+                // the group is picked from the list, typing can't empty it
+                Type(f.Controls["c_group"], "20");
                 Menu(f, "OK");
             });
 
