@@ -51,7 +51,7 @@ namespace RejestrRachunków
             if (edit)
             {
                 // to jest edycja
-                editid = long.Parse(mf.invoiceslist.Items[mf.invoiceslist.SelectedIndices[0]].SubItems[3].Text.ToString());
+                editid = long.Parse(mf.invoiceslist.Items[mf.invoiceslist.SelectedIndices[0]].SubItems[3].Text);
 
                 mf.sqlite_cmd.CommandText = "SELECT * FROM invoices WHERE id = " + editid;
                 mf.sqlite_datareader = mf.sqlite_cmd.ExecuteReader();
@@ -401,14 +401,14 @@ namespace RejestrRachunków
                 if (lvi.SubItems[2].Text == string.Empty)
                 {
                     // świeżo dodany plik
-                    showFile(lvi.SubItems[3].Text.ToString());
+                    showFile(lvi.SubItems[3].Text);
                 }
                 else
                 {
                     // dodany wcześniej
                     bool ok = false;
 
-                    mf.sqlite_cmd.CommandText = "SELECT file FROM files WHERE fid = " + lvi.SubItems[2].Text.ToString();
+                    mf.sqlite_cmd.CommandText = "SELECT file FROM files WHERE fid = " + lvi.SubItems[2].Text;
                     mf.sqlite_datareader = mf.sqlite_cmd.ExecuteReader();
 
                     string tmpFile = System.IO.Path.Combine(mf.tmpDir, lvi.Text + lvi.SubItems[1].Text);
@@ -424,7 +424,7 @@ namespace RejestrRachunków
                        }
                        catch (System.IO.IOException ioex)
                        {
-                             MessageBox.Show(ioex.Message.ToString(), "Błąd zapisu");
+                             MessageBox.Show(ioex.Message, "Błąd zapisu");
                              ok = true;
                        }
                     }
@@ -445,7 +445,7 @@ namespace RejestrRachunków
                 ListViewItem lvi = lv_files.Items[lv_files.SelectedIndices[0]];
                 if (lvi.SubItems[2].Text != string.Empty)
                 {
-                    deletedFilesIds.Add(long.Parse(lvi.SubItems[2].Text.ToString()));
+                    deletedFilesIds.Add(long.Parse(lvi.SubItems[2].Text));
                 }
 
                 lv_files.Items.Remove(lvi);
@@ -484,8 +484,8 @@ namespace RejestrRachunków
                     "dateExp = '" + dt_exp.Value.ToString("yyyy-MM-dd") + "', " +
                     "invoiceNo = @invoiceNo, " +
                     "desc = @desc  WHERE id = " + editid;
-                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@invoiceNo", t_invoiceno.Text.ToString()));
-                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@desc", t_desc.Text.ToString()));
+                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@invoiceNo", t_invoiceno.Text));
+                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@desc", t_desc.Text));
                 mf.sqlite_cmd.ExecuteNonQuery();
 
                 // added new files
@@ -495,11 +495,11 @@ namespace RejestrRachunków
                     {
                         mf.sqlite_cmd.CommandText = "INSERT INTO files (finvoiceid, fname, ftype, file) VALUES (@finvoiceid, @fname, @ftype, @file)";
                         pfinvoiceid.Value = editid;
-                        pfname.Value = lvi.Text.ToString();
-                        pftype.Value = lvi.SubItems[1].Text.ToString();
+                        pfname.Value = lvi.Text;
+                        pftype.Value = lvi.SubItems[1].Text;
                         byte[] BLOB = null;
                         long data = 0;
-                        System.IO.FileStream fs = System.IO.File.OpenRead(lvi.SubItems[3].Text.ToString());
+                        System.IO.FileStream fs = System.IO.File.OpenRead(lvi.SubItems[3].Text);
                         data = fs.Length;
                         BLOB = new byte[data];
                         fs.Read(BLOB, 0, System.Convert.ToInt32(data));
@@ -532,8 +532,8 @@ namespace RejestrRachunków
                 mf.sqlite_cmd.CommandText = "INSERT INTO invoices (groupid, amount, datePay, dateExp, " +
                      "invoiceNo, desc) VALUES ('" + GroupList[c_group.SelectedIndex] + "', '" + amount.ToString("F").Replace(',', '.') + "', '" + dt_pay.Value.ToString("yyyy-MM-dd")
                     + "', '" + dt_exp.Value.ToString("yyyy-MM-dd") + "', @invoiceNo, @desc)";
-                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@invoiceNo", t_invoiceno.Text.ToString()));
-                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@desc", t_desc.Text.ToString()));
+                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@invoiceNo", t_invoiceno.Text));
+                mf.sqlite_cmd.Parameters.Add(new SQLiteParameter("@desc", t_desc.Text));
                 mf.sqlite_cmd.ExecuteNonQuery();
                 long lrid = mf.lastrowid;
                
@@ -541,11 +541,11 @@ namespace RejestrRachunków
                 {
                     mf.sqlite_cmd.CommandText = "INSERT INTO files (finvoiceid, fname, ftype, file) VALUES (@finvoiceid, @fname, @ftype, @file)";
                     pfinvoiceid.Value = lrid;
-                    pfname.Value = lvi.Text.ToString();
-                    pftype.Value = lvi.SubItems[1].Text.ToString();
+                    pfname.Value = lvi.Text;
+                    pftype.Value = lvi.SubItems[1].Text;
                     byte[] BLOB = null;
                     long data = 0;
-                    System.IO.FileStream fs = System.IO.File.OpenRead(lvi.SubItems[3].Text.ToString());
+                    System.IO.FileStream fs = System.IO.File.OpenRead(lvi.SubItems[3].Text);
                     data = fs.Length;
                     BLOB = new byte[data];
                     fs.Read(BLOB, 0, System.Convert.ToInt32(data));
