@@ -406,7 +406,7 @@ namespace RejestrRachunków
                 else
                 {
                     // dodany wcześniej
-                    bool ok = false;
+                    bool error = false;
 
                     mf.sqlite_cmd.CommandText = "SELECT file FROM files WHERE fid = " + lvi.SubItems[2].Text;
                     mf.sqlite_datareader = mf.sqlite_cmd.ExecuteReader();
@@ -425,12 +425,12 @@ namespace RejestrRachunków
                        catch (System.IO.IOException ioex)
                        {
                              MessageBox.Show(ioex.Message, "Błąd zapisu");
-                             ok = true;
+                             error = true;
                        }
                     }
                     mf.sqlite_datareader.Close();
 
-                    if (! ok)
+                    if (! error)
                     {
                          showFile(tmpFile);
                     }
