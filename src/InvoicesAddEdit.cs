@@ -287,7 +287,7 @@ namespace RejestrRachunków
             this.b_del.Size = new System.Drawing.Size(25, 20);
             this.b_del.TabIndex = 17;
             this.b_del.Text = "-";
-            this.b_del.Click += new System.EventHandler(this.b_del_Click_1);
+            this.b_del.Click += new System.EventHandler(this.b_del_Click);
             // 
             // b_show
             // 
@@ -438,7 +438,7 @@ namespace RejestrRachunków
             }
         }
 
-        private void b_del_Click_1(object sender, EventArgs e)
+        private void b_del_Click(object sender, EventArgs e)
         {
             if (lv_files.SelectedIndices.Count > 0)
             {
