@@ -498,11 +498,11 @@ namespace RejestrRachunków
                         pfname.Value = lvi.Text;
                         pftype.Value = lvi.SubItems[1].Text;
                         byte[] BLOB = null;
-                        long data = 0;
+                        long length = 0;
                         System.IO.FileStream fs = System.IO.File.OpenRead(lvi.SubItems[3].Text);
-                        data = fs.Length;
-                        BLOB = new byte[data];
-                        fs.Read(BLOB, 0, System.Convert.ToInt32(data));
+                        length = fs.Length;
+                        BLOB = new byte[length];
+                        fs.Read(BLOB, 0, System.Convert.ToInt32(length));
                         pfile.Value = BLOB;
                         fs.Close();
 
@@ -544,11 +544,11 @@ namespace RejestrRachunków
                     pfname.Value = lvi.Text;
                     pftype.Value = lvi.SubItems[1].Text;
                     byte[] BLOB = null;
-                    long data = 0;
+                    long length = 0;
                     System.IO.FileStream fs = System.IO.File.OpenRead(lvi.SubItems[3].Text);
-                    data = fs.Length;
-                    BLOB = new byte[data];
-                    fs.Read(BLOB, 0, System.Convert.ToInt32(data));
+                    length = fs.Length;
+                    BLOB = new byte[length];
+                    fs.Read(BLOB, 0, System.Convert.ToInt32(length));
                     pfile.Value = BLOB;
                     fs.Close();
 
